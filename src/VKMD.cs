@@ -163,6 +163,7 @@ namespace VKMD
 		private void DownloadFile()
 		{
 			this._error = false;
+			this._downloaded = 0L;
 			HttpWebRequest reqFile = WebRequest.Create(this._addr) as HttpWebRequest;
 			reqFile.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.0; en-US; rv:1.9.0.6) Gecko/2009011913 Firefox/3.0.6 (.NET CLR 3.5.30729)";
 			reqFile.AllowWriteStreamBuffering = false;

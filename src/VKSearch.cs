@@ -71,9 +71,8 @@ namespace VKMD
             /// check whether it is playlist			
             Regex pTest = new Regex(@"id=(\d+)");
             Match m = pTest.Match(query);
-            // Groups.Count counts the pattern's groups, not what matched, so it is 2 even without
-            // a match. In that case Value is empty, int.Parse throws FormatException, and any
-            // query without "id=<digits>" fails here.
+            // A failed match is Match.Empty, whose Groups.Count is 1, so only a query holding
+            // "id=<digits>" reaches int.Parse; any other query is a plain search.
             if (m.Groups.Count > 1)
             {
                 // A nonzero _idplaylist switches every page request to the user audio address and
