@@ -31,6 +31,11 @@ namespace VKMD.Tests
 
 	public class SiteTests : IClassFixture<SiteFixture>
 	{
+		private static string NewFolder()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+		}
+
 		private static VKLogin LogIn()
 		{
 			VKLogin login = new VKLogin("ivan.petrov@mail.ru", "qwerty123");
@@ -45,7 +50,7 @@ namespace VKMD.Tests
 			string email = Settings.Default.Email;
 			string password = Settings.Default.Password;
 			string saved = Settings.Default.Folder;
-			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			string folder = SiteTests.NewFolder();
 			try
 			{
 				Settings.Default.Agreed = false;
@@ -148,7 +153,7 @@ namespace VKMD.Tests
 		[Fact]
 		public void DownloadWritesTrackIntoDatedFolder()
 		{
-			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			string folder = SiteTests.NewFolder();
 			string dated = Path.Combine(folder, DateTime.Now.ToShortDateString().Replace("/", ""));
 			try
 			{
@@ -182,7 +187,7 @@ namespace VKMD.Tests
 		[Fact]
 		public void StopEndsDownloadWithoutFile()
 		{
-			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			string folder = SiteTests.NewFolder();
 			try
 			{
 				AudioFile file = SiteTests.Find("hysteria", folder);
