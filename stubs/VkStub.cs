@@ -76,21 +76,17 @@ namespace VkStub
 			HttpListenerResponse response = ((HttpListenerContext)state).Response;
 			try
 			{
-				string path = request.Url.AbsolutePath;
-				Match mp3 = Regex.Match(request.Url.Host + path, "^cs(\\d+)\\.vkontakte\\.ru/u(\\d+)/audio/(\\w+)\\.mp3$");
+				string page = request.Url.Host + request.Url.AbsolutePath;
+				Match mp3 = Regex.Match(page, "^cs(\\d+)\\.vkontakte\\.ru/u(\\d+)/audio/(\\w+)\\.mp3$");
 				if (mp3.Success)
 				{
 					this.SendTrack(response, mp3);
 				}
-				else if (request.Url.Host != "vkontakte.ru")
-				{
-					response.StatusCode = 404;
-				}
-				else if (path == "/login.php")
+				else if (page == "vkontakte.ru/login.php")
 				{
 					this.LogIn(VkStub.ReadForm(request), response);
 				}
-				else if (path == "/audiosearch.php" || path == "/audio.php")
+				else if (page == "vkontakte.ru/audiosearch.php" || page == "vkontakte.ru/audio.php")
 				{
 					this.ListTracks(request, response);
 				}
