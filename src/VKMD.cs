@@ -132,7 +132,16 @@ namespace VKMD
 			this._addr = "http://cs" + this.Host.ToString() + ".vkontakte.ru/u" + this.UserId.ToString() + "/audio/" + this.File + ".mp3";
 
 			DirectoryInfo dir = new DirectoryInfo(this.Directory);
-			DirectoryInfo newD = dir.CreateSubdirectory(DateTime.Now.ToShortDateString().Replace("/", ""));
+			DirectoryInfo newD;
+			try
+			{
+				newD = dir.CreateSubdirectory(DateTime.Now.ToShortDateString().Replace("/", ""));
+			}
+			catch (Exception ex)
+			{
+				this.occuredException(ex);
+				return;
+			}
 			string file = this.Artist + " - " + this.Song + ".mp3";
 			char[] error = Path.GetInvalidFileNameChars();
 			char[] array = error;
@@ -155,7 +164,7 @@ namespace VKMD
 			{
 				this.DownloadFile();
 			}
-			catch (ThreadAbortException ex)
+			catch (Exception ex)
 			{
 				this.occuredException(ex);
 			}
@@ -168,7 +177,7 @@ namespace VKMD
 			reqFile.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.0; en-US; rv:1.9.0.6) Gecko/2009011913 Firefox/3.0.6 (.NET CLR 3.5.30729)";
 			reqFile.AllowWriteStreamBuffering = false;
 			reqFile.Referer = "http://vkontakte.ru/index.php";
-			reqFile.Accept = "Accept: text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
+			reqFile.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
 			reqFile.Headers["Cookie"] = this._cookie;
 			HttpWebResponse resFile = null;
 			Stream strm = null;
@@ -196,18 +205,19 @@ namespace VKMD
 			else
 			{
 				this._size = resFile.ContentLength;
-				strm = resFile.GetResponseStream();
-				finfo = new FileInfo(this._path);
-				int i = 1;
-				while (finfo.Exists)
-				{
-					finfo = new FileInfo(this._path.Replace(".mp3", i.ToString() + ".mp3"));
-					i++;
-				}
-				filer = finfo.Create();
-				BufferedStream buffer = new BufferedStream(filer, 35840);
+				BufferedStream buffer = null;
 				try
 				{
+					strm = resFile.GetResponseStream();
+					finfo = new FileInfo(this._path);
+					int i = 1;
+					while (finfo.Exists)
+					{
+						finfo = new FileInfo(this._path.Replace(".mp3", i.ToString() + ".mp3"));
+						i++;
+					}
+					filer = finfo.Create();
+					buffer = new BufferedStream(filer, 35840);
 					byte[] buff = new byte[35840];
 					int cntReaded = 1;
 					while (cntReaded > 0)
@@ -243,15 +253,28 @@ namespace VKMD
 				}
 				catch (ThreadAbortException ex4)
 				{
-					finfo.Delete();
+					if (buffer != null)
+					{
+						buffer.Close();
+						finfo.Delete();
+					}
 					this._downloaded = 0L;
 					this.occuredException(ex4);
 				}
 				finally
 				{
-					buffer.Close();
-					filer.Close();
-					strm.Close();
+					if (buffer != null)
+					{
+						buffer.Close();
+					}
+					if (filer != null)
+					{
+						filer.Close();
+					}
+					if (strm != null)
+					{
+						strm.Close();
+					}
 					resFile.Close();
 				}
 			}
@@ -362,10 +385,6 @@ namespace VKMD
 			}
 			finally
 			{
-				if (cRes != null)
-				{
-					cRes.Close();
-				}
 				if (this._stream != null)
 				{
 					this._stream.Close();
@@ -393,6 +412,10 @@ namespace VKMD
 					this.TransformCookie();
 					break;
 				}
+			}
+			if (cRes != null)
+			{
+				cRes.Close();
 			}
 		}
 		private void TransformCookie()

@@ -127,7 +127,7 @@ namespace VKMD
             request.AllowAutoRedirect = false;
             request.Referer = "http://vkontakte.ru/index.php";
             request.ContentType = "application/x-www-form-urlencoded";
-            request.Accept = "Accept: text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
+            request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
             request.Method = "POST";
             // The session cookie from the login is sent as a raw header on every page request.
             // Without it, the request is not tied to the logged-in session.

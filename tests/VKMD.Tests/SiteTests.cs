@@ -177,6 +177,22 @@ namespace VKMD.Tests
 
 				SiteTests.Find("night/day", folder).Download();
 				Assert.True(File.Exists(Path.Combine(dated, "d4b6f2a7.mp3")));
+
+				// A file where the folder should be, then a folder where the track should be: each
+				// download ends in an error with its response closed, or the third gets no connection.
+				AudioFile blocked = SiteTests.Find("hysteria", Path.Combine(dated, "d4b6f2a7.mp3"));
+				blocked.Download();
+				Assert.True(blocked.Error);
+				blocked.Directory = folder;
+				Directory.CreateDirectory(Path.Combine(dated, "Muse - Hysteria.mp3"));
+				for (int i = 0; i < 2; i++)
+				{
+					blocked.Download();
+					Assert.True(blocked.Error);
+				}
+				Directory.Delete(Path.Combine(dated, "Muse - Hysteria.mp3"));
+				blocked.Download();
+				Assert.True(blocked.Completed);
 			}
 			finally
 			{
