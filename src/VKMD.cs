@@ -42,8 +42,7 @@ namespace VKMD
 		}
 		protected void Start()
 		{
-			ThreadStart start = new ThreadStart(this.Run);
-			this._thread = new Thread(start);
+			this._thread = new Thread(new ThreadStart(this.Run));
 			this._thread.Start();
 		}
 		protected void Join()
@@ -85,16 +84,11 @@ namespace VKMD
 		{
 			get
 			{
-				int result;
 				if (this._size > 0L)
 				{
-					result = (int)((double)this._downloaded / (double)this._size * 100.0);
+					return (int)((double)this._downloaded / this._size * 100.0);
 				}
-				else
-				{
-					result = 0;
-				}
-				return result;
+				return 0;
 			}
 		}
 		public bool Error
@@ -143,11 +137,8 @@ namespace VKMD
 				return;
 			}
 			string file = this.Artist + " - " + this.Song + ".mp3";
-			char[] error = Path.GetInvalidFileNameChars();
-			char[] array = error;
-			for (int i = 0; i < array.Length; i++)
+			foreach (char e in Path.GetInvalidFileNameChars())
 			{
-				char e = array[i];
 				if (file.Contains(e.ToString()))
 				{
 					file = this.File + ".mp3";
@@ -185,7 +176,7 @@ namespace VKMD
 			FileStream filer = null;
 			try
 			{
-				resFile = (reqFile.GetResponse() as HttpWebResponse);
+				resFile = reqFile.GetResponse() as HttpWebResponse;
 			}
 			catch (WebException ex)
 			{
@@ -233,25 +224,24 @@ namespace VKMD
 							break;
 						}
 						cntReaded = strm.Read(buff, 0, buff.Length);
-						this._downloaded += (long)cntReaded;
+						this._downloaded += cntReaded;
 						buffer.Write(buff, 0, cntReaded);
 						buffer.Flush();
-						bool stop = this.Stop.Stop;
-						if (!stop && this.OnDownloading != null)
+						if (!this.Stop.Stop && this.OnDownloading != null)
 						{
 							this.OnDownloading(this, this.Progress, this._downloaded);
 						}
 					}
 				}
-				catch (IOException ex2)
+				catch (IOException ex)
 				{
-					this.occuredException(ex2);
+					this.occuredException(ex);
 				}
-				catch (WebException ex3)
+				catch (WebException ex)
 				{
-					this.occuredException(ex3);
+					this.occuredException(ex);
 				}
-				catch (ThreadAbortException ex4)
+				catch (ThreadAbortException ex)
 				{
 					if (buffer != null)
 					{
@@ -259,7 +249,7 @@ namespace VKMD
 						finfo.Delete();
 					}
 					this._downloaded = 0L;
-					this.occuredException(ex4);
+					this.occuredException(ex);
 				}
 				finally
 				{
@@ -367,21 +357,21 @@ namespace VKMD
 			cReq.Referer = "http://www.vkontakte.ru/index.php";
 			cReq.ContentType = "application/x-www-form-urlencoded";
 			cReq.Method = "POST";
-			cReq.ContentLength = (long)data.Length;
+			cReq.ContentLength = data.Length;
 			HttpWebResponse cRes = null;
 			try
 			{
 				this._stream = cReq.GetRequestStream();
 				this._stream.Write(data, 0, data.Length);
-				cRes = (cReq.GetResponse() as HttpWebResponse);
+				cRes = cReq.GetResponse() as HttpWebResponse;
 			}
 			catch (WebException ex)
 			{
 				this.occuredException(ex);
 			}
-			catch (ThreadAbortException ex2)
+			catch (ThreadAbortException ex)
 			{
-				this.occuredException(ex2);
+				this.occuredException(ex);
 			}
 			finally
 			{
@@ -432,20 +422,7 @@ namespace VKMD
 			string mRemixmail = cEmail.Match(this._cookie).Groups[0].Value;
 			string mRemixsid = cSid.Match(this._cookie).Groups[0].Value;
 			string mRemixpass = cPass.Match(this._cookie).Groups[0].Value;
-			this._cookie = string.Concat(new string[]
-			{
-				mRemixchk,
-				" ",
-				mRemixlang,
-				" ",
-				mRemixmid,
-				" ",
-				mRemixmail,
-				" ",
-				mRemixsid,
-				" ",
-				mRemixpass
-			});
+			this._cookie = mRemixchk + " " + mRemixlang + " " + mRemixmid + " " + mRemixmail + " " + mRemixsid + " " + mRemixpass;
 		}
 	}
 }
