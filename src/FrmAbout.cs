@@ -15,7 +15,7 @@ namespace VKMD
 		{
 			this.InitializeComponent();
 		}
-		private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		private void linkLbl_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			Process.Start("http://downloader.example");
 		}
@@ -49,7 +49,7 @@ namespace VKMD
 			this.linkLbl.TabIndex = 1;
 			this.linkLbl.TabStop = true;
 			this.linkLbl.Text = "http://downloader.example";
-			this.linkLbl.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+			this.linkLbl.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLbl_LinkClicked);
 			this.lblLicense.AutoSize = true;
 			this.lblLicense.Font = new Font("Tahoma", 9f, FontStyle.Regular, GraphicsUnit.Point, 204);
 			this.lblLicense.Location = new Point(12, 62);

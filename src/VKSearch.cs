@@ -215,10 +215,10 @@ namespace VKMD
         {
             /// get number of find results
             Regex pTotal = new Regex("<div class=\"summary\">.*?(\\d+)");
-            Match totalMath = pTotal.Match(data);
+            Match totalMatch = pTotal.Match(data);
             // _found is overwritten with the summary count on every page. If the summary is
             // missing, TryParse leaves it at 0, so a search page with no summary adds no tracks.
-            int.TryParse(totalMath.Groups[1].Value, out _found);
+            int.TryParse(totalMatch.Groups[1].Value, out _found);
 
             if (_found == 0 && _idplaylist == 0)
             {
