@@ -184,13 +184,14 @@ namespace VKMD.Tests
 				blocked.Download();
 				Assert.True(blocked.Error);
 				blocked.Directory = folder;
-				Directory.CreateDirectory(Path.Combine(dated, "Muse - Hysteria.mp3"));
+				string track = Path.Combine(dated, "Muse - Hysteria.mp3");
+				Directory.CreateDirectory(track);
 				for (int i = 0; i < 2; i++)
 				{
 					blocked.Download();
 					Assert.True(blocked.Error);
 				}
-				Directory.Delete(Path.Combine(dated, "Muse - Hysteria.mp3"));
+				Directory.Delete(track);
 				blocked.Download();
 				Assert.True(blocked.Completed);
 			}
